@@ -124,7 +124,7 @@ namespace UartIAPtool
                         {
                             cmbCOMName.Text = s.Replace("COMName:", "");
                         }
-                        else if (s.Contains("Baudrate:"))
+                        else if (s.StartsWith("Baudrate:"))
                         {
                             cmbBaudrate.Text = s.Replace("Baudrate:", "");
                         }
