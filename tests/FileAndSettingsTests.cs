@@ -31,17 +31,6 @@ namespace UartIAPtool.Tests
             Directory.Delete(dir, true);
         }
 
-        void Advanced(string iap, string ap, string offset, bool ok)
-        {
-            Ui.WithModal(() => Ui.Click(form, "btnAdvance_Click"), dialog =>
-            {
-                Ui.Get<ComboBox>(dialog, "cmbIAPBaudrate").Text = iap;
-                Ui.Get<ComboBox>(dialog, "cmbAPBaudrate").Text = ap;
-                Ui.Get<TextBox>(dialog, "txtVerOffset").Text = offset;
-                Ui.Get<Button>(dialog, ok ? "btnOK" : "btnCancel").PerformClick();
-            });
-        }
-
         [Test]
         public void Start_OpensMainWindowReadyToConnect()
         {
@@ -107,19 +96,19 @@ namespace UartIAPtool.Tests
             ComboBox baudrate = Ui.Get<ComboBox>(form, "cmbBaudrate");
             string atOffset100 = Ui.Fixture(dir, "at100.bin", Ui.Firmware(0x900, 0x100, "A100"));
 
-            Advanced("115200", "9600", "100", true);
+            Ui.Advanced(form, "115200", "9600", "100", true);
             Assert.IsFalse(baudrate.Enabled);
             Assert.AreEqual(1u, Ui.Get<uint>(form, "multiBaudrate"));
             Ui.Drop(form, atOffset100);
             Assert.AreEqual("A100", Ui.Text(form, "txtFileVer"));
 
             // Cancel keeps what OK set.
-            Advanced("", "", "", false);
+            Ui.Advanced(form, "", "", "", false);
             Assert.AreEqual("9600", Form1.gData.apBaudrate);
             Assert.AreEqual("100", Form1.gData.versionOffset);
 
             // Equal speeds switch multi-speed off, and an empty offset goes back to 0x800.
-            Advanced("115200", "115200", "", true);
+            Ui.Advanced(form, "115200", "115200", "", true);
             Assert.IsTrue(baudrate.Enabled);
             Assert.AreEqual(0u, Ui.Get<uint>(form, "multiBaudrate"));
             Ui.Drop(form, atOffset100);
@@ -133,7 +122,7 @@ namespace UartIAPtool.Tests
         {
             string bin = Ui.Fixture(dir, "app.bin", Ui.Firmware(0x300, 0x100, "K7"));
             Ui.Get<ComboBox>(form, "cmbBaudrate").Text = "57600";
-            Advanced("115200", "9600", "100", true);
+            Ui.Advanced(form, "115200", "9600", "100", true);
             Ui.Drop(form, bin);
             string port = Ui.Text(form, "cmbCOMName");
             form.Close();

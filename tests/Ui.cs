@@ -123,10 +123,31 @@ namespace UartIAPtool.Tests
             return title;
         }
 
-        /// <summary>Closes a message box as its OK button would.</summary>
-        public static void Ok(Form box)
+        /// <summary>Sets the advanced settings dialog's fields and closes it with OK or Cancel.</summary>
+        public static void Advanced(Form1 form, string iap, string ap, string offset, bool ok)
         {
-            box.DialogResult = DialogResult.OK;
+            WithModal(() => Click(form, "btnAdvance_Click"), dialog =>
+            {
+                Get<ComboBox>(dialog, "cmbIAPBaudrate").Text = iap;
+                Get<ComboBox>(dialog, "cmbAPBaudrate").Text = ap;
+                Get<TextBox>(dialog, "txtVerOffset").Text = offset;
+                Get<Button>(dialog, ok ? "btnOK" : "btnCancel").PerformClick();
+            });
+        }
+
+        /// <summary>
+        /// Runs an action that may show a message box, closes the box as its OK button would and
+        /// returns its text, or null when none showed.
+        /// </summary>
+        public static string Message(Action action)
+        {
+            string text = null;
+            WithModal(action, box =>
+            {
+                text = Get<string>(box, "msgbox_text");
+                box.DialogResult = DialogResult.OK;
+            });
+            return text;
         }
 
         public static string Fixture(string dir, string name, byte[] content)
