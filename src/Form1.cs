@@ -201,10 +201,14 @@ namespace UartIAPtool
         {
             FileStream fStream = new FileStream(loadFileName,FileMode.Open,FileAccess.Read);
 
-            // Files over 1 MiB are ignored and leave the previous buffer, length and CRC in place.
+            // Files over 1 MiB are not loaded. The previous file's size, CRC and version are cleared,
+            // so btnStart_Click refuses rather than write the previous buffer under this name.
             if (fStream.Length > 0x100000)  //check file size is not bigger than 1M
             {
                 fStream.Close();
+                txtFileSize.Text    = "";
+                txtChecksum.Text    = "";
+                txtFileVer.Text     = "";
                 return;
             }
 
@@ -276,6 +280,13 @@ namespace UartIAPtool
             // The first tick comes 10 ms after Connect. Later ticks are spaced at one second.
             tmrCheckConnect.Interval = 1000;
 
+            // A tick that comes while a probe is still running is skipped, so that only one probe
+            // uses the port and the port is not switched under it.
+            if (connectThreadState == 1 || connectThread2State == 1)
+            {
+                return;
+            }
+
             if (enable_console_print == 1) { Debug.WriteLine("Check connect timer tick"); }
 
             // With two speeds, successive ticks alternate between the application speed and the
@@ -300,8 +311,6 @@ namespace UartIAPtool
                 }
             }
 
-            // A new probe thread starts on every tick without waiting for the previous one.
-            // connectThreadState only records that one is running.
             Thread thConnect    = new Thread(new ThreadStart(connectThread));
             connectThreadState  = 1;
 
@@ -330,6 +339,11 @@ namespace UartIAPtool
 
         private void tmrCheckDisconnect_Tick(object sender, EventArgs e)
         {
+            if (connectThreadState == 1 || connectThread2State == 1)
+            {
+                return;
+            }
+
             // After a successful update the device runs the application, so the port goes back to
             // the application speed before probing.
             if (lblStatus.Text == "Done!")

@@ -86,8 +86,12 @@ namespace UartIAPtool.Tests
             Assert.AreEqual("2304 Bytes", Ui.Text(form, "txtFileSize"));
             Assert.AreEqual("", Ui.Text(form, "txtFileVer"));
 
+            // A file over 1 MiB is not loaded, and the previous file's version goes with it, so
+            // Start refuses instead of writing the previous file.
+            Ui.Drop(form, Ui.Fixture(dir, "v1.bin", Ui.Firmware(0x900, 0x800, "V1")));
             Ui.Drop(form, Ui.Fixture(dir, "big.bin", new byte[0x100001]));
-            Assert.AreEqual("2304 Bytes", Ui.Text(form, "txtFileSize"));
+            Assert.AreEqual("", Ui.Text(form, "txtFileSize"));
+            Assert.AreEqual("", Ui.Text(form, "txtFileVer"));
         }
 
         [Test]
