@@ -212,7 +212,6 @@ namespace UartIAPtool
                 return;
             }
 
-            binBuffer   = null;
             binBuffer   = new byte[fStream.Length];
             FileLen     = (uint)binBuffer.Length;
 
@@ -237,18 +236,17 @@ namespace UartIAPtool
                 // The version block starts at verOffset: a 0x5AA5 marker, then 0xFFFFA55A, then a
                 // length word, then up to 8 ASCII bytes starting at verOffset+12. The same layout
                 // is read back from the MCU in connectDetect.
-                if (  ( bytesToInt(binBuffer,(verOffset +(24) - 24)) == 0x5AA5)     && 
-                      ( bytesToInt(binBuffer,(verOffset + 24 - 20)) == 0xFFFFA55A))
+                if (  ( bytesToInt(binBuffer,verOffset) == 0x5AA5)     && 
+                      ( bytesToInt(binBuffer,verOffset + 4) == 0xFFFFA55A))
                 {
-                   uint version = bytesToInt(binBuffer,verOffset + 24 - 16);
-                   bytesToInt(binBuffer,verOffset + 8 + 12);
+                   uint strVerLen = bytesToInt(binBuffer,verOffset + 8);
 
                     // A length above 8 would run past the 24-byte block, so such a file shows no
                     // version. btnStart_Click then refuses to update.
-                    if (version <= 8)
+                    if (strVerLen <= 8)
                     {
-                        byte[] strBuf = new byte[version];
-                        Array.Copy(binBuffer,verOffset + 12,strBuf,0,version);
+                        byte[] strBuf = new byte[strVerLen];
+                        Array.Copy(binBuffer,verOffset + 12,strBuf,0,strVerLen);
                         string strVer = System.Text.Encoding.ASCII.GetString(strBuf);
 
                         txtFileVer.Text = strVer;
