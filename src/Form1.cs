@@ -34,7 +34,7 @@ namespace UartIAPtool
         public uint APOffset;       // The offset relative to start of MCU's flash memory of AP
         public uint mcuName;        // The device name of MCU
 
-        public uint loaderVerion;   // The version of loader in the MCU
+        public uint loaderVersion;  // The loader version expected in the MCU
         public uint connectStrCnt;  // The counter for the string of Connect button
 
         public byte[] binBuffer;    // The array to read from binary file
@@ -62,7 +62,7 @@ namespace UartIAPtool
 
             loadFileName        = "";
             verOffset           = 0x800;
-            loaderVerion        = (uint)102;
+            loaderVersion       = 102;
 
             strCurrentVer       = "";
             toggle              = 1;
@@ -605,7 +605,7 @@ namespace UartIAPtool
                     return 0;
                 }
 
-                if (reply[7] != 102)
+                if (reply[7] != loaderVersion)
                 {
                     if (enable_console_print == 1) { Debug.WriteLine("MCU loader version different with expect"); }
                     return 0;
