@@ -630,17 +630,17 @@ namespace UartIAPtool
                 // The version block is read from flash at AP start plus verOffset. The end address
                 // is inclusive, so adding 0x17 covers 24 bytes. Example: APOffset 0x2000 with
                 // verOffset 0x800 requests 0x2800..0x2817.
-                uint verOffSet = APOffset + verOffset;
+                uint verAddr = APOffset + verOffset;
 
-                cmd[index++] = (byte)(verOffSet);
-                cmd[index++] = (byte)(verOffSet >> 8);
-                cmd[index++] = (byte)(verOffSet >> 16);
-                cmd[index++] = (byte)(verOffSet >> 24);
-                verOffSet   += 0x17;  //0x18-1
-                cmd[index++] = (byte)(verOffSet);
-                cmd[index++] = (byte)(verOffSet >> 8);
-                cmd[index++] = (byte)(verOffSet >> 16);
-                cmd[index++] = (byte)(verOffSet >> 24);
+                cmd[index++] = (byte)(verAddr);
+                cmd[index++] = (byte)(verAddr >> 8);
+                cmd[index++] = (byte)(verAddr >> 16);
+                cmd[index++] = (byte)(verAddr >> 24);
+                verAddr     += 0x17;  //0x18-1
+                cmd[index++] = (byte)(verAddr);
+                cmd[index++] = (byte)(verAddr >> 8);
+                cmd[index++] = (byte)(verAddr >> 16);
+                cmd[index++] = (byte)(verAddr >> 24);
 
                 SendData(cmd,11);
 
