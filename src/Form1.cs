@@ -547,9 +547,7 @@ namespace UartIAPtool
             tmrCheckDisconnect.Start();
             prgUpdate.Value = 0;
 
-            string strTemp = mcuName.ToString("X");
-
-            lblMCU.Text = "MCU Type: " + strTemp;
+            lblMCU.Text = "MCU Type: " + mcuName.ToString("X");
             lblCurrentVer.Text = strCurrentVer;
 
             if (enable_console_print == 1) { Debug.WriteLine("Update IDLE state"); }
@@ -987,7 +985,7 @@ namespace UartIAPtool
                 return false;
             }
 
-            this.BeginInvoke(freshprogress,(int)(1000));
+            this.BeginInvoke(freshprogress,1000);
             return true;
         }
  
@@ -1146,7 +1144,7 @@ namespace UartIAPtool
             UInt32 k = 0;
             for (m = 8; m > 0; m--)
             {
-                k = ((n ^ k) & 0x8000) != 0 ? k = (k << 1) ^ (0x1021) : k <<= 1;
+                k = ((n ^ k) & 0x8000) != 0 ? (k << 1) ^ 0x1021 : k << 1;
                 n <<= 1;
             }
 
