@@ -46,6 +46,10 @@ namespace UartIAPtool.Tests
         public void FirmwareFile_OpenedShowsSizeCrcAndVersion()
         {
             string bin = Ui.Fixture(dir, "app.bin", Ui.Firmware(0x900, 0x800, "V1.2.3"));
+            // When the folder Mono's file dialog last used is gone, it falls back to the Desktop
+            // folder and, where that is missing too, shows a message box over itself; point
+            // Desktop at the test's folder.
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", dir);
             Ui.WithModal(() => Ui.Click(form, "btnOpenFile_Click"), dialog =>
             {
                 foreach (Control c in All(dialog))
